@@ -34,7 +34,7 @@ namespace Torritix.Genoa.Agent.Plugin.Common.Utilities
         public void ReConfigureSAProxy()
         {
             string proxyAddress = agent.ProxyAddress;
-            restClient.Proxy = string.IsNullOrEmpty(proxyAddress) ? null : new WebProxy(proxyAddress);
+            restClient.Proxy = string.IsNullOrEmpty(proxyAddress) ? new WebProxy() : new WebProxy(proxyAddress);
             getLogger()?.Info("ReConfigureSAProxy - proxy: {0}", string.IsNullOrEmpty(proxyAddress) ? "none (direct)" : proxyAddress);
         }
     }
