@@ -136,13 +136,11 @@ namespace Torritix.Genoa.Agent.Plugin.DeviceManager
 
         public RegistrationRestProvider(IAgent agent, ILog log) : base(agent, log)
         {
-            // If license registration throws, restSAProxyUpdater stays null, and Register and
-            // ResignCsr will then fail with a NullReferenceException that their catch blocks log
-            // and turn into null.
+            this.restSAProxyUpdater = new RestSAProxyUpdater(agent, () => Logger, this.RestClient);
+            // A failed license registration is only logged.
             try
             {
                 Newtonsoft.Json.Schema.License.RegisterLicense("<JSON_SCHEMA_LICENSE_KEY>");
-                this.restSAProxyUpdater = new RestSAProxyUpdater(agent, () => Logger, this.RestClient);
             }
             catch (Exception ex)
             {
