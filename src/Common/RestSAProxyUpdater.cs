@@ -34,8 +34,9 @@ namespace Torritix.Genoa.Agent.Plugin.Common.Utilities
         public void ReConfigureSAProxy()
         {
             string proxyAddress = agent.ProxyAddress;
-            restClient.Proxy = string.IsNullOrEmpty(proxyAddress) ? new WebProxy() : new WebProxy(proxyAddress);
-            getLogger()?.Info("ReConfigureSAProxy - proxy: {0}", string.IsNullOrEmpty(proxyAddress) ? "none (direct)" : proxyAddress);
+            bool direct = string.IsNullOrEmpty(proxyAddress);
+            restClient.Proxy = direct ? new WebProxy() : new WebProxy(proxyAddress);
+            getLogger()?.Info("ReConfigureSAProxy - proxy: {0}", direct ? "none (direct)" : proxyAddress);
         }
     }
 }
